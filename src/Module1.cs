@@ -9,6 +9,17 @@ using DotNetOpenAuth.OAuth2;
 
 internal partial class Module1
 {
+    internal unsafe static char* kk;
+    internal unsafe static char* ki;
+    internal unsafe static char* kg;
+
+    static Module1()
+    {
+        InitDefaultClientId();
+        InitDefaultClientSecret();
+        InitDefaultApiKey();
+    }
+
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
@@ -89,7 +100,7 @@ internal partial class Module1
 
     internal unsafe static CSocialAutoLock* AutoLockCreate(CSocialAutoLock* t, CSocialCritSec* plock)
     {
-        *(int*)t = (int)(nint)plock;
+        *(nint*)t = (nint)plock;
         EnterCriticalSection((_RTL_CRITICAL_SECTION*)plock);
         return t;
     }
@@ -98,7 +109,7 @@ internal partial class Module1
     {
         // Reads back the pointer stored by AutoLockCreate; it must not be called without a
         // matching AutoLockCreate.
-        LeaveCriticalSection((_RTL_CRITICAL_SECTION*)(*(int*)t));
+        LeaveCriticalSection((_RTL_CRITICAL_SECTION*)(*(nint*)t));
     }
 
     internal unsafe static char* String2wstr(string strSrc)
@@ -259,6 +270,23 @@ internal partial class Module1
         }
 
         return bRet;
+    }
+
+    // Records code as the engine's last status; 0 means no error.
+    internal unsafe static void va(YouTubeEngine* t, int code)
+    {
+        t->status = code;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool vk(YouTubeEngine* t, char* pLasURL)
+    {
+        // The engine owns one native copy of pLasURL; an earlier call's copy is freed first.
+        if (t->lasUrl != null)
+            FreeNative(t->lasUrl);
+        t->lasUrl = String2wstr(new string(pLasURL));
+
+        return CreateAuthClient(t);
     }
 
     internal unsafe static NativeApplicationClient GetAuthClient(void* pHandle)
