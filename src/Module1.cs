@@ -100,7 +100,7 @@ internal partial class Module1
 
     internal unsafe static CSocialAutoLock* AutoLockCreate(CSocialAutoLock* t, CSocialCritSec* plock)
     {
-        *(nint*)t = (nint)plock;
+        t->plock = plock;
         EnterCriticalSection((_RTL_CRITICAL_SECTION*)plock);
         return t;
     }
@@ -109,7 +109,7 @@ internal partial class Module1
     {
         // Reads back the pointer stored by AutoLockCreate; it must not be called without a
         // matching AutoLockCreate.
-        LeaveCriticalSection((_RTL_CRITICAL_SECTION*)(*(nint*)t));
+        LeaveCriticalSection((_RTL_CRITICAL_SECTION*)t->plock);
     }
 
     internal unsafe static char* String2wstr(string strSrc)
@@ -124,14 +124,14 @@ internal partial class Module1
         // Size in bytes for the UTF-16 copy plus its terminator: "abc" needs 4 chars, so 8 bytes.
         // Past 2147483647 chars the doubling would wrap, so the size saturates at the largest uint
         // instead.
-        uint length = (uint)((int)strSrc.Length + 1);
-        if (length <= 2147483647)
+        uint length = (uint)(strSrc.Length + 1);
+        if (length <= int.MaxValue)
         {
             length = length << 1;
         }
         else
         {
-            length = 4294967295;
+            length = uint.MaxValue;
         }
         chrPtr = (char*)AllocNative(length);
         num = 0;
@@ -139,7 +139,7 @@ internal partial class Module1
         {
             do
             {
-                chrPtr[num] = strSrc[(int)num];
+                chrPtr[num] = strSrc[num];
                 num = num + 1;
             }
             while (num < strSrc.Length);
