@@ -210,9 +210,8 @@ internal partial class Module1
         // The GCHandle keeps the client alive while only native code refers to it; GetAuthClient
         // turns the stored pointer back into the client.
         GCHandle h = GCHandle.Alloc(client);
-        IntPtr intptr = GCHandle.ToIntPtr(h);
 
-        *(void**)((byte*)t + 52) = intptr.ToPointer();
+        *(void**)((byte*)t + 52) = GCHandle.ToIntPtr(h).ToPointer();
 
         return true;
     }
@@ -295,9 +294,7 @@ internal partial class Module1
         // A null handle yields a null client rather than an exception.
         if (pHandle != null)
         {
-            IntPtr ptr = new IntPtr(pHandle);
-            GCHandle handle = (GCHandle)ptr;
-            target = handle.Target;
+            target = GCHandle.FromIntPtr(new IntPtr(pHandle)).Target;
         }
 
         return (NativeApplicationClient)target;
