@@ -23,12 +23,12 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
-    internal extern static unsafe char* lstrcpyW(char* p0, char* p1);
+    internal extern static unsafe char* lstrcpyW(char* lpString1, char* lpString2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
-    internal extern static unsafe void OutputDebugStringW(char* p0);
+    internal extern static unsafe void OutputDebugStringW(char* lpOutputString);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -38,37 +38,37 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("msvcrt.dll", EntryPoint="malloc", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
-    internal extern static unsafe void* AllocNative(uint p0);
+    internal extern static unsafe void* AllocNative(uint size);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("msvcrt.dll", EntryPoint="free", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
-    internal extern static unsafe void FreeNative(void* p0);
+    internal extern static unsafe void FreeNative(void* ptr);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
-    internal extern static unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    internal extern static unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
-    internal extern static unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    internal extern static unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
-    internal extern static unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    internal extern static unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    internal extern static unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
-    internal extern static void Sleep(uint p0);
+    internal extern static void Sleep(uint dwMilliseconds);
 
     internal unsafe static void AuthorizationInfoDestroy([In] tag_YT_AuthorizationInfo* t)
     {
